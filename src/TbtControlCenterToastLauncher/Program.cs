@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Windows.ApplicationModel.AppService;
-using Windows.Networking.Sockets;
 
 namespace TbtControlCenterToastLauncher
 {
