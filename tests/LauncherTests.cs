@@ -36,16 +36,10 @@ namespace TbtControlCenterToastLauncher.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
-            try
-            {
-                Run(name, name, "first", "1", "second", "2");
-                Assert.Equal("first=1", host.StandardOutput.ReadLine());
-                Assert.Equal("second=2", host.StandardOutput.ReadLine());
-            }
-            finally
-            {
-                host.Kill();
-            }
+            Run(name, name, "first", "1", "second", "2");
+            host.Kill();
+            Assert.Equal("first=1", host.StandardOutput.ReadLine());
+            Assert.Equal("second=2", host.StandardOutput.ReadLine());
         }
 
         [Fact]
