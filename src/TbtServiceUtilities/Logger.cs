@@ -13,8 +13,9 @@ namespace TbtServiceUtilities
         public Logger(TraceLevel level, string appName)
         {
             // The switch level comes from the "LogLevelSWwitch" entry in the config file. Without
-            // that entry it defaults to "1" (Error), so only LogErr output is written.
-            this.logLevel = new TraceSwitch("LogLevelSWwitch", "log level switch from config file", TraceLevel.Error.ToString("D"));
+            // that entry it defaults to the given level.
+            this.logLevel = new TraceSwitch("LogLevelSWwitch", "log level switch from config file", level.ToString("D"));
+            this._PrepareTrace(appName);
         }
 
         public void LogInfo(string strMessage, [CallerFilePath] string filepath = "", [CallerLineNumber] int line = 0)
