@@ -21,7 +21,7 @@ namespace TbtControlCenterToastLauncher
         {
             try
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 // Expected layout is service name, package family name, then one or more key/value
                 // pairs, so four arguments is the minimum.
                 if (args.Length < 4)
@@ -58,7 +58,7 @@ namespace TbtControlCenterToastLauncher
 
         private static async Task SendAppServiceMessage(string[] args, CancellationToken ct)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
 
             log.LogInfo($"Starting to send the message: {String.Join(" ", args)}");
 
@@ -97,7 +97,11 @@ namespace TbtControlCenterToastLauncher
             {
                 var message = new Windows.Foundation.Collections.ValueSet();
                 message.Add(args[i], args[i + 1]);
-                await connection.SendMessageAsync(message);
+                if ((await connection.SendMessageAsync(message)).Status != AppServiceResponseStatus.Success)
+                {
+                    log.LogErr($"Failed to send value set - {args[i]}:{args[i + 1]}");
+                    continue;
+                }
 
                 log.LogInfo($"sent value set - {args[i]}:{args[i + 1]}");
             }

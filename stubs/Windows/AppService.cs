@@ -1,6 +1,7 @@
 // Stand-in for the Windows app service API, with only what the launcher calls. A service registers by
 // writing its loopback port into "<PackageFamilyName>.<AppServiceName>" in the temp folder; a message
-// goes over TCP as its pair count and pairs, and the service answers each with one byte.
+// goes over TCP as its pair count and pairs, and the service answers each with one byte: a Success
+// response, where no answer is a Failure.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +28,17 @@ namespace Windows.ApplicationModel.AppService
     {
         Completed,
         Unknown
+    }
+
+    public enum AppServiceResponseStatus
+    {
+        Success,
+        Failure
+    }
+
+    public class AppServiceResponse
+    {
+        public AppServiceResponseStatus Status { get; internal set; }
     }
 
     public class AppServiceClosedEventArgs
@@ -60,7 +72,7 @@ namespace Windows.ApplicationModel.AppService
             }
         }
 
-        public async Task SendMessageAsync(Foundation.Collections.ValueSet message)
+        public async Task<AppServiceResponse> SendMessageAsync(Foundation.Collections.ValueSet message)
         {
             var status = AppServiceClosedStatus.Unknown;
             try
@@ -75,7 +87,7 @@ namespace Windows.ApplicationModel.AppService
                 writer.Flush();
                 if (await stream.ReadAsync(new byte[1], 0, 1) > 0)
                 {
-                    return;
+                    return new AppServiceResponse { Status = AppServiceResponseStatus.Success };
                 }
                 status = AppServiceClosedStatus.Completed;
             }
@@ -83,6 +95,7 @@ namespace Windows.ApplicationModel.AppService
             {
             }
             ServiceClosed?.Invoke(this, new AppServiceClosedEventArgs { Status = status });
+            return new AppServiceResponse { Status = AppServiceResponseStatus.Failure };
         }
     }
 }
