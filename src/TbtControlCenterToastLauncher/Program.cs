@@ -21,7 +21,10 @@ namespace TbtControlCenterToastLauncher
         {
             try
             {
-                if (Debugger.IsAttached) Debugger.Break();
+                if (Debugger.IsAttached)
+                {
+                    Debugger.Break();
+                }
                 // Expected layout is service name, package family name, then one or more key/value
                 // pairs, so four arguments is the minimum.
                 if (args.Length < 4)
@@ -58,7 +61,10 @@ namespace TbtControlCenterToastLauncher
 
         private static async Task SendAppServiceMessage(string[] args, CancellationToken ct)
         {
-            if (Debugger.IsAttached) Debugger.Break();
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
 
             log.LogInfo($"Starting to send the message: {String.Join(" ", args)}");
 
