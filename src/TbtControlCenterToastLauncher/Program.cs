@@ -41,11 +41,11 @@ namespace TbtControlCenterToastLauncher
                     return;
                 }
 
-                using (var ct = new System.Threading.CancellationTokenSource())
+                using (var ct = new CancellationTokenSource())
                 {
                     // The wait returns false if sending has not finished within ten seconds.
                     // Exceptions from the task surface here, wrapped, and reach the catch below.
-                    if (!System.Threading.Tasks.Task.Run(async () => { await SendAppServiceMessage(args, ct.Token); }).Wait(TimeSpan.FromSeconds(10)))
+                    if (!Task.Run(async () => { await SendAppServiceMessage(args, ct.Token); }).Wait(TimeSpan.FromSeconds(10)))
                     {
                         log.LogErr("Failed to send the message, timeouted 10s");
                         ct.Cancel();
@@ -55,7 +55,7 @@ namespace TbtControlCenterToastLauncher
             catch (Exception ex)
             {
 
-                log.LogErr($"Failed to send app message with exception {ex.ToString()}");
+                log.LogErr($"Failed to send app message with exception {ex}");
             }
         }
 
