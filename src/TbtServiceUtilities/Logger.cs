@@ -37,19 +37,19 @@ namespace TbtServiceUtilities
         {
             // Each line reads like "10:15:02 AM C:\src\Program.cs line-42: Info Starting trial
             // number - 1". The caller attributes supply the path and line.
-            System.Diagnostics.Trace.WriteLineIf(traceLevelFlag, String.Format("{0} {1} line-{2}: {3}", DateTime.Now.ToLongTimeString(), filepath, line, strMessage));
+            Trace.WriteLineIf(traceLevelFlag, String.Format("{0} {1} line-{2}: {3}", DateTime.Now.ToLongTimeString(), filepath, line, strMessage));
         }
 
         private void _PrepareTrace(string name)
         {
-            string logfilefolder = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), name);
+            string logfilefolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), name);
             Directory.CreateDirectory(logfilefolder);
             string logfile = Path.Combine(logfilefolder, name + ".log");
             LogInfo("The log will be stored in : " + logfile);
             // Registering the listener adds a process-wide sink. AutoFlush writes each line out
             // immediately.
-            System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener(logfile));
-            System.Diagnostics.Trace.AutoFlush = true;
+            Trace.Listeners.Add(new TextWriterTraceListener(logfile));
+            Trace.AutoFlush = true;
         }
     }
 }
